@@ -1,17 +1,27 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace ProcedoCLI.Tests
 {
     /// <summary>
     /// Runs the built ProcedoCLI as a user does, in a working
-    /// folder of its own, and reads what it prints.
+    /// folder of its own that holds fetcher.js, with stubs/
+    /// on PATH, and reads what it prints.
     /// </summary>
     public class ProgramTests : IDisposable
     {
         string workDir = Directory.CreateTempSubdirectory("procedo").FullName;
+
+        public ProgramTests()
+        {
+            File.Copy(Path.Combine(AppContext.BaseDirectory, "fetcher.js"), Path.Combine(workDir, "fetcher.js"));
+        }
 
         public void Dispose()
         {
@@ -32,12 +42,71 @@ namespace ProcedoCLI.Tests
             {
                 info.ArgumentList.Add(arg);
             }
+            var stubs = new DirectoryInfo(AppContext.BaseDirectory);
+            while (!Directory.Exists(Path.Combine(stubs.FullName, "stubs")))
+            {
+                stubs = stubs.Parent;
+            }
+            info.Environment["PATH"] = Path.Combine(stubs.FullName, "stubs") + Path.PathSeparator + info.Environment["PATH"];
             using (var process = Process.Start(info))
             {
                 string output = process.StandardOutput.ReadToEnd();
                 process.WaitForExit();
                 return output.Split('\n', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
             }
+        }
+
+        /// <summary>
+        /// Serves the page once on a free port of 127.0.0.1
+        /// and returns its URL.
+        /// </summary>
+        /// <param name="page"></param>
+        /// <returns></returns>
+        string Serve(string page)
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            string url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+            probe.Stop();
+            var listener = new HttpListener();
+            listener.Prefixes.Add(url);
+            listener.Start();
+            Task.Run(() =>
+            {
+                var context = listener.GetContext();
+                context.Response.OutputStream.Write(Encoding.UTF8.GetBytes(page));
+                context.Response.Close();
+                listener.Stop();
+            });
+            return url;
+        }
+
+        const string Links = "<html><body><a href=\"/one\" title=\"first\">One</a><p><a href=\"/two\">Two</a></p></body></html>";
+
+        [Fact]
+        public void FetchSelectListAndRead()
+        {
+            Assert.Empty(Run("-g", "data", Serve(Links)));
+            Assert.Empty(Run("-s", "node", "list", "//a"));
+            Assert.Equal(new[] { "/one", "/two" }, Run("-g", "attr", "href"));
+            Assert.Equal(new[] { "first", "null" }, Run("-g", "attr", "title"));
+            Assert.Equal(new[] { "One", "Two" }, Run("-g", "text"));
+        }
+
+        [Fact]
+        public void SelectWithoutListKeepsFirstMatch()
+        {
+            Run("-g", "data", Serve(Links));
+            Assert.Empty(Run("-s", "node", "//a"));
+            Assert.Equal(new[] { "One" }, Run("-g", "text"));
+        }
+
+        [Fact]
+        public void FailuresPrintTheirMessages()
+        {
+            Assert.Equal(new[] { "Please enter a valid URL..." }, Run("-g", "data"));
+            Assert.Equal(new[] { "Please enter a valid URL..." }, Run("-g", "data", Serve("<html><body></body></html>")));
+            Assert.Equal(new[] { "Couldn't find nodes matching the XPATH..." }, Run("-s", "node", "//a"));
         }
 
         [Fact]
