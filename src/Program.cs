@@ -177,7 +177,7 @@ namespace ProcedoCLI
             foreach(var item in list)
             {
                 var doc = HTML.Parse(item.Data);
-                var node = doc.DocumentNode.SelectSingleNode("//" + item.Name);
+                var node = doc.DocumentNode.FirstChild;
                 
                 output += node.GetAttributeValue(attribute, "null") + Environment.NewLine;
             }
@@ -198,7 +198,7 @@ namespace ProcedoCLI
             foreach( var item in list)
             {
                 var doc = HTML.Parse(item.Data);
-                var node = doc.DocumentNode.SelectSingleNode("//" + item.Name);
+                var node = doc.DocumentNode.FirstChild;
                
                 output += node.InnerText + Environment.NewLine;
             }

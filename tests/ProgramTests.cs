@@ -81,7 +81,7 @@ namespace ProcedoCLI.Tests
             return url;
         }
 
-        const string Links = "<html><body><a href=\"/one\" title=\"first\">One</a><p><a href=\"/two\">Two</a></p></body></html>";
+        const string Links = "<html><body><a href=\"/one\" title=\"first\">One</a><P><A href=\"/two\">Two</A> too</P></body></html>";
 
         [Fact]
         public void FetchSelectListAndRead()
@@ -91,6 +91,9 @@ namespace ProcedoCLI.Tests
             Assert.Equal(new[] { "/one", "/two" }, Run("-g", "attr", "href"));
             Assert.Equal(new[] { "first", "null" }, Run("-g", "attr", "title"));
             Assert.Equal(new[] { "One", "Two" }, Run("-g", "text"));
+            Assert.Empty(Run("-s", "node", "list", "//p/text()"));
+            Assert.Equal(new[] { "too" }, Run("-g", "text"));
+            Assert.Equal(new[] { "null" }, Run("-g", "attr", "href"));
         }
 
         [Fact]
